@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Firebase.DynamicLinks;
 
 // Control flow:
@@ -207,8 +208,8 @@ public class GiftCreator : MonoBehaviour {
     var option = new DynamicLinkOptions() { PathLength = DynamicLinkPathLength.Short };
 
     slimer.BusyPanelShow();
-    // The continuation can run off Unity's main thread, so the UI calls inside it depend on the
-    // scheduler the Firebase task uses.
+    // The task completes off Unity's main thread, so the continuation, which makes UI calls, is
+    // scheduled back onto it.
     DynamicLinks.GetShortLinkAsync(components, option).ContinueWith(task => {
       slimer.BusyPanelHide();
       // A cancelled request ends the flow quietly; only a fault shows the user a notification.
@@ -242,6 +243,6 @@ public class GiftCreator : MonoBehaviour {
       if (warnings.Count > 0) {
         Debug.LogWarning("Received warnings from GetShortLinkAsync: " + GameUtils.StringifyList(warnings));
       }
-    });
+    }, TaskScheduler.FromCurrentSynchronizationContext());
   }
 }
