@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 // Control flow:
 //   Slimer.ActivateSlimeFromUri() -> Init() -> OnOpenGiftClick() -> OnClose()
@@ -52,7 +53,7 @@ public class GiftReciever : MonoBehaviour {
 
       // float.Parse compares versions as decimals, so "2.30" is read as 2.3; a non-numeric "imv"
       // or app version throws and lands in the catch.
-      if (query.ContainsKey("imv") && float.Parse(query["imv"]) > float.Parse(Application.version)) {
+      if (query.ContainsKey("imv") && float.Parse(query["imv"], CultureInfo.InvariantCulture) > float.Parse(Application.version, CultureInfo.InvariantCulture)) {
         slimer.ShowNotificationRichText("Update Required<size=10><br><br></size><size=25>This gift requires app version " + query["imv"] + " or higher</size>");
         return;
       }
