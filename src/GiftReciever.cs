@@ -45,7 +45,7 @@ public class GiftReciever : MonoBehaviour {
       // the catch below as an unopenable gift.
       var ver = SlimeStorage.StrToVer(query["v"]);
       // Links older than version 2.1.0 are rejected.
-      if (SlimeStorage.VerToNum(ver) < SlimeStorage.VerToNum((byte)2, (byte)1, (byte)0)) {
+      if (SlimeStorage.VerToNum(ver) < SlimeStorage.VerToNum(2, 1, 0)) {
         throw new ArgumentException("Invalid version: " + SlimeStorage.VerToStr(ver));
       }
       if (SlimeStorage.VerToNum(ver) > SlimeStorage.VerToNum(SlimeStorage.currentVersion)) {
