@@ -181,13 +181,12 @@ public class GiftCreator : MonoBehaviour {
     // The link carries the current data version, the label, an empty message, the two colours as
     // six-digit RGB hex without '#', and the compressed slime data. Each value is escaped so '+',
     // '/' and '=' in the Base64 data survive the query string.
-    var longLink = "http://ixtetec.com/slime?v=" + SlimeStorage.VerToStr(SlimeStorage.currentVersion) +
+    return "http://ixtetec.com/slime?v=" + SlimeStorage.VerToStr(SlimeStorage.currentVersion) +
                    "&t=gift&l=" + Uri.EscapeDataString(slimer.displayLabel) +
                    "&m=" + Uri.EscapeDataString(string.Empty) +
                    "&cb=" + Uri.EscapeDataString(ColorUtility.ToHtmlStringRGB(boxColor)) +
                    "&cr=" + Uri.EscapeDataString(ColorUtility.ToHtmlStringRGB(ribbonColor)) +
                    "&d=" + Uri.EscapeDataString(slimeData);
-    return longLink;
   }
 
 
